@@ -1,5 +1,6 @@
 // Stand-in for the host program's plug-in SDK (namespace PhaseOne.Plugin), which no registry
-// serves. It has only the types and members that DalteNia uses, and holds what it is given.
+// serves. It has only the types and members that DalteNia and the example use, and holds what
+// it is given.
 using System;
 using System.Collections.Generic;
 
