@@ -32,11 +32,14 @@ namespace DalteNia {
 		}
 
 		private System.Windows.Media.Imaging.BitmapImage getImage (string argPath) {
-			Stream stream = File.Open(argPath, System.IO.FileMode.Open);
+			Stream stream = File.Open(argPath, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read);
 			var img = new System.Windows.Media.Imaging.BitmapImage();
 			img.BeginInit();
 			img.StreamSource = stream;
+			// Loaded whole at EndInit, so the file can be closed at once.
+			img.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
 			img.EndInit();
+			stream.Dispose();
 			return img;
 		}
 
@@ -46,6 +49,7 @@ namespace DalteNia {
 				return null;
 			}
 			string str = key.GetValue("PathGui") as string;
+			key.Close();
 			return !File.Exists(str) ? null : str;
 		}
 
@@ -67,7 +71,7 @@ namespace DalteNia {
 		}
 
 		public IEnumerable<PluginAction> GetEditingActions(IDictionary<string, int> argInfo) {
-			return new[]{aldetorAction};
+			return aldetorAction == null ? null : new[]{aldetorAction};
 		}
 
 		private static bool haveSupportedFormats(IDictionary<string, int> argInfo) {
@@ -86,7 +90,7 @@ namespace DalteNia {
 		}
 
 		public IEnumerable<PluginAction> GetOpenWithActions(IDictionary<string, int> argInfo, OpenWithPluginRole argRole) {
-			return argRole != OpenWithPluginRole.PostProcess && haveSupportedFormats(argInfo) ? new[] {aldetorAction} : null;
+			return aldetorAction != null && argRole != OpenWithPluginRole.PostProcess && haveSupportedFormats(argInfo) ? new[] {aldetorAction} : null;
 		}
 
 		private string[] addFileList(IEnumerable<string> files, StringBuilder b) {
