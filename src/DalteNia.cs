@@ -132,15 +132,15 @@ namespace DalteNia {
 				if (!p.Start()) {
 					return null;
 				}
-				var lol = p.StandardOutput.ReadToEnd();
+				var output = p.StandardOutput.ReadToEnd();
 				// No output means nothing was edited; an empty array avoids passing a single empty
 				// path to the host.
-				if (lol.Length == 0) {
+				if (output.Length == 0) {
 					lis = new string[0];
 				} else {
 					// The editor reports edited file paths separated by NUL characters; trailing
 					// NULs are trimmed first so no empty path is returned.
-					lis = lol.TrimEnd(arrnull).Split(arrnull);
+					lis = output.TrimEnd(arrnull).Split(arrnull);
 				}
 				// Output is read to the end before waiting, so a full stdout pipe cannot block the
 				// editor while this side waits for exit.
