@@ -26,9 +26,8 @@ namespace DalteNia {
 				return;
 			}
 			
-			PluginAction plugin = new PluginAction("Aldetor", "aldetor");
-			plugin.Image = img;
-			aldetorAction = plugin;
+			aldetorAction = new PluginAction("Aldetor", "aldetor");
+			aldetorAction.Image = img;
 		}
 
 		private System.Windows.Media.Imaging.BitmapImage getImage (string argPath) {
